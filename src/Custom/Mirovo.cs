@@ -354,7 +354,7 @@ namespace NinjaTrader.NinjaScript.AddOns
 		/// </summary>
 		private double _latestDataReceived = double.MinValue;
 		private readonly object _lock = new object();
-		private string repositorio = "http://203.0.113.10:8000";
+		private string repositorio = Environment.GetEnvironmentVariable("REPOSITORIO_URL") ?? "http://203.0.113.10:8000";
 		private double actualNetLiquidation;
 		private Account actualAccount;
 
@@ -371,6 +371,7 @@ namespace NinjaTrader.NinjaScript.AddOns
 				Name = "Mirovo";
 				// Inicializator EventHandler
 				Connection.ConnectionStatusUpdate += OnConnectionUpdate;
+				Account.AccountStatusUpdate += OnAccountStatusUpdate;
 
 
 				// Inicializar el timer
@@ -379,6 +380,7 @@ namespace NinjaTrader.NinjaScript.AddOns
 				// account event handlers is therefore copied under _lock.
 				_dbSaveTimer.Interval = 5000; // 5,000 ms = 5 segundos
 				_dbSaveTimer.AutoReset = true; // Para que se repita cada 5 segundos
+				_dbSaveTimer.Elapsed += OnDbSaveTimerElapsed;
 				_dbSaveTimer.Start();
             }
 			else if (State == State.Historical)
@@ -396,10 +398,11 @@ namespace NinjaTrader.NinjaScript.AddOns
 		{
 			//Obtiene el estatus de la coenxión.
 			if (e.Status == ConnectionStatus.Connected){
-				// Runs only on a Connected status. Each account is subscribed to ExecutionUpdate
-				// and registered remotely.
+				// Runs only on a Connected status. Each account is subscribed to ExecutionUpdate and
+				// AccountItemUpdate, and registered remotely.
 				foreach (Account account in e.Connection.Accounts){
                     account.ExecutionUpdate += OnExecutionsUpdate;
+                    account.AccountItemUpdate += OnAccountItemUpdate;
 					AccountBD localAccount = new AccountBD();
 
 					localAccount.MachineId = NinjaTrader.Gui.NinjaScript.EquipoIDManager.ObtenerId();
@@ -438,6 +441,7 @@ namespace NinjaTrader.NinjaScript.AddOns
 		private void OnAccountStatusUpdate(object sender, AccountStatusEventArgs e)
 		{
 			e.Account.ExecutionUpdate += OnExecutionsUpdate;
+			e.Account.AccountItemUpdate += OnAccountItemUpdate;
 			AccountBD localAccount = new AccountBD();
 
 			localAccount.MachineId = NinjaTrader.Gui.NinjaScript.EquipoIDManager.ObtenerId();
@@ -506,7 +510,7 @@ namespace NinjaTrader.NinjaScript.AddOns
             var dict = new Dictionary<string, object>
 {
     { "TotalCashBalanceAmount", Math.Round(account.GetAccountItem(AccountItem.CashValue, Currency.UsDollar).Value, 2) },
-    { "NetLiquidationValueAmount", Math.Round(account.GetAccountItem(AccountItem.CashValue, Currency.UsDollar).Value, 2) },
+    { "NetLiquidationValueAmount", Math.Round(account.GetAccountItem(AccountItem.NetLiquidation, Currency.UsDollar).Value, 2) },
     { "UnrealizedPnLAmount", Math.Round(account.GetAccountItem(AccountItem.UnrealizedProfitLoss, Currency.UsDollar).Value, 2) }
 };
 
