@@ -1,7 +1,9 @@
 // Stand-in for the host's add-on base: only the members that the add-ons call, plus the host-side
 // calls that move a script through its states and hand it each window that opens.
 using System;
+using System.Collections.Generic;
 using System.Windows;
+using NinjaTrader.Gui;
 
 namespace NinjaTrader.NinjaScript
 {
@@ -37,8 +39,14 @@ namespace NinjaTrader.NinjaScript
 			OnStateChange();
 		}
 
-		// Host side: hands the script a window that has just opened.
-		public void WindowCreated(Window window) => OnWindowCreated(window);
+		// Host side: opens the Control Center and hands it to each script.
+		public static void OpenControlCenter(IEnumerable<AddOnBase> scripts)
+		{
+			var controlCenter = new ControlCenter();
+			foreach (AddOnBase script in scripts)
+				script.OnWindowCreated(controlCenter);
+			controlCenter.Show();
+		}
 	}
 
 	// Stand-in for the vendor's licence server: it always refuses.
