@@ -1,5 +1,5 @@
 // Stand-in for the host's add-on base: only the members that the add-ons call, plus the host-side
-// calls that move a script through its states and hand it each window that opens.
+// calls that move a script through its states and open the Control Center for the scripts.
 using System;
 using System.Collections.Generic;
 using System.Windows;
