@@ -88,8 +88,14 @@ public class MirovoTests : IClassFixture<Entorno>
 		var primera = new Account("C1");
 		primera.SetAccountItem(AccountItem.NetLiquidation, 10000);
 		primera.SetAccountItem(AccountItem.UnrealizedProfitLoss, -12.5);
+		// El host crea instancias solo para leer sus valores y las termina: esas no registran nada.
+		var otra = new Mirovo();
+		otra.SetState(State.SetDefaults);
+		otra.SetState(State.Terminated);
 		Connection.Connect(primera, new Account("C2", Currency.Euro));
 
+		entorno.Esperar("POST", Cuenta("C1"), 1);
+		Thread.Sleep(500);
 		JObject cuerpo = entorno.Esperar("POST", Cuenta("C1"), 1).Single();
 		Assert.Equal("C1", (string)cuerpo["name"]);
 		Assert.Equal("UsDollar", (string)cuerpo["currency"]);

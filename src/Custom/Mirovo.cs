@@ -352,7 +352,7 @@ namespace NinjaTrader.NinjaScript.AddOns
 		/// <summary>
 		/// Written under _lock together with actualAccount and actualNetLiquidation.
 		/// </summary>
-		private double _latestDataReceived = double.MinValue;
+		private double _latestDataReceived = 0;
 		private readonly object _lock = new object();
 		private string repositorio = Environment.GetEnvironmentVariable("REPOSITORIO_URL") ?? "http://203.0.113.10:8000";
 		private double actualNetLiquidation;
@@ -391,6 +391,13 @@ namespace NinjaTrader.NinjaScript.AddOns
 			{
 
 			}
+			else if (State == State.Terminated)
+			{
+				// Los eventos del host son estáticos: se quitan para que la instancia terminada no siga registrada.
+				Connection.ConnectionStatusUpdate -= OnConnectionUpdate;
+				Account.AccountStatusUpdate -= OnAccountStatusUpdate;
+				_dbSaveTimer.Dispose();
+			}
 		}
 
 		//Al conectar se buscan todas las acountList y se agregan el evento update consultar cada vez que se agrega a una cuenta
@@ -399,9 +406,11 @@ namespace NinjaTrader.NinjaScript.AddOns
 			//Obtiene el estatus de la coenxión.
 			if (e.Status == ConnectionStatus.Connected){
 				// Runs only on a Connected status. Each account is subscribed to ExecutionUpdate and
-				// AccountItemUpdate, and registered remotely.
+				// AccountItemUpdate once, even after a reconnection, and registered remotely.
 				foreach (Account account in e.Connection.Accounts){
+                    account.ExecutionUpdate -= OnExecutionsUpdate;
                     account.ExecutionUpdate += OnExecutionsUpdate;
+                    account.AccountItemUpdate -= OnAccountItemUpdate;
                     account.AccountItemUpdate += OnAccountItemUpdate;
 					AccountBD localAccount = new AccountBD();
 
@@ -440,7 +449,9 @@ namespace NinjaTrader.NinjaScript.AddOns
 		//Event Handler para cuando es añadida al connection la cuenta debe añadir un event handler
 		private void OnAccountStatusUpdate(object sender, AccountStatusEventArgs e)
 		{
+			e.Account.ExecutionUpdate -= OnExecutionsUpdate;
 			e.Account.ExecutionUpdate += OnExecutionsUpdate;
+			e.Account.AccountItemUpdate -= OnAccountItemUpdate;
 			e.Account.AccountItemUpdate += OnAccountItemUpdate;
 			AccountBD localAccount = new AccountBD();
 
@@ -555,11 +566,15 @@ namespace NinjaTrader.NinjaScript.AddOns
         private void OnDbSaveTimerElapsed(Object source, ElapsedEventArgs e)
         {
             double dataReceivedCopy;
-            // Copies the reading under the lock so the zero check and the payload use the same
-            // value.
+            double netLiquidationCopy;
+            Account accountCopy;
+            // Copies the reading, its account and net liquidation under the lock so the zero
+            // check and the payload use the same values.
             lock (_lock)
             {
                 dataReceivedCopy = _latestDataReceived;
+                netLiquidationCopy = actualNetLiquidation;
+                accountCopy = actualAccount;
             }
 
             if (dataReceivedCopy != 0)
@@ -568,13 +583,13 @@ namespace NinjaTrader.NinjaScript.AddOns
                 
                 var nuevosValores = new Dictionary<string, object>
 {
-    { "TotalCashBalanceAmount", dataReceivedCopy + actualNetLiquidation },
-        { "NetLiquidationValueAmount", actualNetLiquidation },
+    { "TotalCashBalanceAmount", dataReceivedCopy + netLiquidationCopy },
+        { "NetLiquidationValueAmount", netLiquidationCopy },
         { "UnrealizedPnLAmount", dataReceivedCopy }
 };
 
                 repositorioCuentas.ActualizarCampos(
-                    NinjaTrader.Gui.NinjaScript.EquipoIDManager.ObtenerId() + "-" + actualAccount.Name,
+                    NinjaTrader.Gui.NinjaScript.EquipoIDManager.ObtenerId() + "-" + accountCopy.Name,
                     // Se pasa el diccionario con todos los campos que se desean actualizar
                     nuevosValores
                 );

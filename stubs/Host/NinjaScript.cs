@@ -7,7 +7,7 @@ using NinjaTrader.Gui;
 
 namespace NinjaTrader.NinjaScript
 {
-	public enum State { SetDefaults, Configure, Historical, Active }
+	public enum State { SetDefaults, Configure, Historical, Active, Terminated }
 
 	public abstract class AddOnBase
 	{
