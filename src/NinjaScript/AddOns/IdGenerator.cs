@@ -18,10 +18,10 @@ namespace NinjaTrader.NinjaScript.AddOns
             var textoConcatenado = $"{id1}|{id2}";
             
             // The "|" keeps ("ab","c") and ("a","bc") apart, as long as neither ID contains "|".
-            using (var md5 = SHA1.Create())
+            using (var sha1 = SHA1.Create())
             {
                 // 1. Calcular el hash SHA1 de la cadena concatenada
-                byte[] hashBytes = md5.ComputeHash(Encoding.UTF8.GetBytes(textoConcatenado));
+                byte[] hashBytes = sha1.ComputeHash(Encoding.UTF8.GetBytes(textoConcatenado));
 
                 // 2. Convertir el hash (array de bytes) a un string hexadecimal
                 var sb = new StringBuilder();
