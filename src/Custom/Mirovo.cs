@@ -512,7 +512,7 @@ namespace NinjaTrader.NinjaScript.AddOns
                 return;
             }
 
-			RepositorioCuentas repositorio1 = new RepositorioCuentas(repositorio);
+			RepositorioCuentas repositorioCuentas = new RepositorioCuentas(repositorio);
 			//Actualizar Cuentas:
 
 			Account account = e.Execution.Account;
@@ -525,7 +525,7 @@ namespace NinjaTrader.NinjaScript.AddOns
     { "UnrealizedPnLAmount", Math.Round(account.GetAccountItem(AccountItem.UnrealizedProfitLoss, Currency.UsDollar).Value, 2) }
 };
 
-			repositorio1.ActualizarCampos(EquipoIDManager.ObtenerId() + "-" + account.Name, dict);
+			repositorioCuentas.ActualizarCampos(EquipoIDManager.ObtenerId() + "-" + account.Name, dict);
 
             // Obtener todos los trades de la cuenta
             TradeCollection allTrades = NinjaTrader.Cbi.SystemPerformance.Calculate(e.Execution.Account.Executions).AllTrades;
@@ -537,24 +537,24 @@ namespace NinjaTrader.NinjaScript.AddOns
             foreach (Trade trade in allTrades)
             {
                 if(!tradesSet.Contains(IdGenerator.GenerarClaveUnica(trade.Entry.ExecutionId, trade.Exit.ExecutionId))){
-                    TradeBD trade1 = new TradeBD();
-                    trade1.IdTrade = IdGenerator.GenerarClaveUnica(trade.Entry.ExecutionId, trade.Exit.ExecutionId);
-                    trade1.MachineIdAccount = EquipoIDManager.ObtenerId() + "-" + account.Name;
-                    trade1.EntryTime = trade.Entry.Time;
-                    trade1.ExitTime = trade.Exit.Time;
+                    TradeBD tradeBD = new TradeBD();
+                    tradeBD.IdTrade = IdGenerator.GenerarClaveUnica(trade.Entry.ExecutionId, trade.Exit.ExecutionId);
+                    tradeBD.MachineIdAccount = EquipoIDManager.ObtenerId() + "-" + account.Name;
+                    tradeBD.EntryTime = trade.Entry.Time;
+                    tradeBD.ExitTime = trade.Exit.Time;
                     // Money fields are rounded to cents and the efficiency ratio to 2 decimals.
-                    trade1.NetProfit = (decimal)Math.Round(trade.ProfitCurrency, 2);
-                    trade1.MAE = (decimal)Math.Round(trade.MaeCurrency, 2);
-                    trade1.MFE = (decimal)Math.Round(trade.MfeCurrency, 2);
-                    trade1.ETD = (decimal)Math.Round(trade.TotalEfficiency, 2);
-                    trade1.Qti = trade.Quantity;
-                    trade1.Asset = trade.Entry.Instrument.FullName;
+                    tradeBD.NetProfit = (decimal)Math.Round(trade.ProfitCurrency, 2);
+                    tradeBD.MAE = (decimal)Math.Round(trade.MaeCurrency, 2);
+                    tradeBD.MFE = (decimal)Math.Round(trade.MfeCurrency, 2);
+                    tradeBD.ETD = (decimal)Math.Round(trade.TotalEfficiency, 2);
+                    tradeBD.Qti = trade.Quantity;
+                    tradeBD.Asset = trade.Entry.Instrument.FullName;
 
                     // The key is recorded before the upload runs, so a failed upload is not tried
                     // again in this session.
-                    tradesSet.Add(trade1.IdTrade);
+                    tradesSet.Add(tradeBD.IdTrade);
 
-                    insertTrades.GuardarTrade(trade1);
+                    insertTrades.GuardarTrade(tradeBD);
                 }
             }
 		}
